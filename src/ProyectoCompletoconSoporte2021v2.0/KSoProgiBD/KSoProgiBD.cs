@@ -1,0 +1,360 @@
+using System;
+using System.Runtime.InteropServices;
+using KactusDiscovery;
+using System.ServiceModel;
+
+namespace KSoProgiBD
+{
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [Guid("80A22C3D-1518-42C1-A23E-67E9720EC27A"), ProgId("KSoProgiBD.KSoProgi")]
+    [ComVisible(true)]
+    public partial class KSoProgi : IKSoProgi, IDisposable
+    {
+        private ServiceReference.IKSoProgiWCF com = null;
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string g_valueA, g_valueB;
+        object g_data_in, g_data_out;
+        string g_Txterror;
+
+
+        public KSoProgi()
+        {
+        }
+        
+        void InicializaServer()
+        {
+            Set_Appserver(g_valueA, g_valueB);
+            int result = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
+
+            if (result == 1)
+            {
+                throw new COMException(g_Txterror);
+            }
+        }
+        
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            g_valueA = valueA;
+            g_valueB = valueB;
+            
+            ServiceWrapper<ServiceReference.IKSoProgiWCF>
+                conn = new ServiceWrapper<ServiceReference.IKSoProgiWCF>(valueA, valueB);
+            com = conn.Channel;
+        }
+
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+        }
+
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                g_data_in = p_data_in;
+                object[] dataIn = (object[])p_data_in;
+                object[] dataOut;
+                int result = com.ProgramLogin(dataIn, out dataOut, out p_txtError);
+                p_data_out = dataOut;
+                return result;
+            }
+            catch (FaultException m)
+            {
+                throw new COMException(m.Message);
+            }
+            catch (CommunicationException m)
+            {
+                p_data_out = 0;
+                p_txtError = m.Message;
+                return 0;
+            }
+            catch (TimeoutException m)
+            {
+                p_data_out = 0;
+                p_txtError = m.Message;
+                return 0;
+            }
+            catch (Exception m)
+            {
+                throw new COMException(m.Message);
+            }
+        }
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] P;
+            if (pDataIN is DBNull)
+            {
+                P = new object[1];
+                P[0] = "";
+            }
+            else
+            {
+                P = (object[])pDataIN;
+            }
+            try
+            {
+                object[] dataOut;
+                int result = com.Generic(P, out dataOut);
+                pDataOUT = dataOut;
+                return result;
+            }
+            catch (FaultException m)
+            {
+                throw new COMException(m.Message);
+            }
+            catch (CommunicationException m)
+            {
+                throw new COMException(m.GetType().FullName + Message);
+            }
+            catch (TimeoutException m)
+            {
+                throw new COMException(m.GetType().FullName + Message);
+            }
+            catch (Exception m)
+            {
+                throw new COMException(m.GetType().FullName + m.Message);
+            }
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return com.BuscarFechaServidor();
+            }
+            catch (FaultException m)
+            {
+                throw new COMException(m.Message);
+            }
+            catch (CommunicationException m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + Message);
+            }
+            catch (Exception m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + m.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException m)
+            {
+                throw new COMException(m.Message);
+            }
+            catch (CommunicationException m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + Message);
+            }
+            catch (Exception m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + m.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] programa = (object[])pArrPrograma;
+                object[] dataOut;
+                com.BuscarPathProgramaArreglo(programa, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                pDataOUT = dataOut;
+            }
+            catch (FaultException m)
+            {
+                throw new COMException(m.Message);
+            }
+            catch (CommunicationException m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + Message);
+            }
+            catch (Exception m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + m.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                object[] dataIn = (object[])pDataIN;
+                int result = com.GenerarRMT(dataIn);
+                return result;
+            }
+            catch (FaultException m)
+            {
+                throw new COMException(m.Message);
+            }
+            catch (CommunicationException m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + Message);
+            }
+            catch (Exception m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + m.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] dataIn = (object[])pDataIN;
+                com.AsignaEmpresa(dataIn);
+            }
+            catch (FaultException m)
+            {
+                throw new COMException(m.Message);
+            }
+            catch (CommunicationException m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + Message);
+            }
+            catch (Exception m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + m.Message);
+            }
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            object[] dataOut;
+            int result;
+            try
+            {
+                result = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
+            }
+            catch (FaultException m)
+            {
+                throw new COMException(m.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                result = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                result = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
+            }
+            catch (Exception m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + m.Message);
+            }
+        }
+
+        public int Procesar(object pDataIn, out object pDataOut, out string pStError)
+        {
+            try
+            {
+                object[] dataIn = (object[])pDataIn;
+                object[] dataOut;
+                int result = com.Procesar(dataIn, out dataOut, out pStError);
+                pDataOut = dataOut;
+                return result;
+            }
+            catch (FaultException m)
+            {
+                throw new COMException(m.Message);
+            }
+            catch (CommunicationException m)
+            {
+                pDataOut = 0;
+                pStError = m.Message;
+                return 0;
+            }
+            catch (TimeoutException m)
+            {
+                pDataOut = 0;
+                pStError = m.Message;
+                return 0;
+            }
+            catch (Exception m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + m.Message);
+            }
+        }
+
+        public int Progreso(object pDataIn, out object pDataOut, out string pStError)
+        {
+            object[] dataOut;
+            int result;
+            try
+            {
+                result = com.Progreso((object[])pDataIn, out dataOut, out pStError);
+                pDataOut = dataOut;
+                return result;
+            }
+            catch (FaultException m)
+            {
+                throw new COMException(m.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                result = com.Progreso((object[])pDataIn, out dataOut, out pStError);
+                pDataOut = dataOut;
+                return result;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                result = com.Progreso((object[])pDataIn, out dataOut, out pStError);
+                pDataOut = dataOut;
+                return result;
+            }
+            catch (Exception m)
+            {
+                throw new COMException(m.GetType().FullName + "  " + m.Message);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (com != null)
+            {
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                {
+                    ((IClientChannel)com).Abort();
+                }
+                else
+                {
+                    ((IClientChannel)com).Close();
+                }
+            }
+        }	
+    }
+}
