@@ -1,0 +1,18 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    // Abre el canal WCF (net.tcp con sesion) hacia el servidor de aplicaciones Kactus: valueA es el host, valueB el puerto.
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            EndpointAddress direccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            ChannelFactory<T> fabrica = new ChannelFactory<T>(binding, direccion);
+            Channel = fabrica.CreateChannel();
+        }
+    }
+}
