@@ -1,13 +1,17 @@
 // Stand-in for the Kactus application server: listens on loopback, speaks net.tcp (.NET Message Framing with
-// WCF binary encoding) and hands each call of IKSoProgiWCF to ServicioKactus, one instance a session.
+// WCF binary encoding, TLS with a self-signed certificate for localhost) and hands each call of IKSoProgiWCF to
+// ServicioKactus, one instance a session.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
@@ -27,6 +31,7 @@ namespace KSoProgiWCF
         readonly List<TcpClient> sesiones = new List<TcpClient>();
         readonly Dictionary<string, string> usuarios;
         readonly SqliteConnection baseDatos = new SqliteConnection("Data Source=:memory:");
+        readonly X509Certificate2 certificado = Certificado();
 
         public ServidorKactus(int puerto, Dictionary<string, string> usuarios)
         {
@@ -59,6 +64,33 @@ namespace KSoProgiWCF
             baseDatos.Close();
         }
 
+        // Certificado del servidor para localhost: se crea la primera vez y el usuario actual lo confia (CurrentUser\Root).
+        static X509Certificate2 Certificado()
+        {
+            const string nombre = "CN=localhost, O=KSoProgiWCF";
+            using (X509Store personal = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                personal.Open(OpenFlags.ReadWrite);
+                X509Certificate2 certificado = personal.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, nombre, true).FirstOrDefault();
+                if (certificado == null)
+                {
+                    using (RSA clave = RSA.Create(2048))
+                    using (X509Store raiz = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+                    {
+                        CertificateRequest solicitud = new CertificateRequest(nombre, clave, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                        SubjectAlternativeNameBuilder nombres = new SubjectAlternativeNameBuilder();
+                        nombres.AddDnsName("localhost");
+                        solicitud.CertificateExtensions.Add(nombres.Build());
+                        certificado = solicitud.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+                        personal.Add(certificado);
+                        raiz.Open(OpenFlags.ReadWrite);
+                        raiz.Add(X509CertificateLoader.LoadCertificate(certificado.RawData));
+                    }
+                }
+                return certificado;
+            }
+        }
+
         async Task Aceptar()
         {
             while (true)
@@ -84,15 +116,27 @@ namespace KSoProgiWCF
         {
             try
             {
-                NetworkStream red = cliente.GetStream();
+                Stream red = cliente.GetStream();
                 MessageEncoder codificador = new BinaryMessageEncodingBindingElement().CreateMessageEncoderFactory().CreateSessionEncoder();
                 BufferManager buffers = BufferManager.CreateBufferManager(0, int.MaxValue);
                 ServicioKactus servicio = new ServicioKactus(usuarios, baseDatos);
                 int registro;
-                // Preambulo: version, modo, via y codificacion, hasta el fin de preambulo.
+                // Preambulo: version, modo, via, codificacion y el paso a TLS, hasta el fin de preambulo.
                 while ((registro = red.ReadByte()) != 0x0C)
                 {
-                    LeerBytes(red, registro == 0x02 ? LeerTamano(red) : registro == 0x00 ? 2 : 1);
+                    LeerBytes(red, registro == 0x02 || registro == 0x09 ? LeerTamano(red) : registro == 0x00 ? 2 : 1);
+                    if (registro == 0x09)
+                    {
+                        red.WriteByte(0x0A);
+                        SslStream tls = new SslStream(red);
+                        tls.AuthenticateAsServer(certificado);
+                        red = tls;
+                    }
+                }
+                // Solo acepta sesiones cifradas con TLS.
+                if (!(red is SslStream))
+                {
+                    return;
                 }
                 red.WriteByte(0x0B);
                 while ((registro = red.ReadByte()) == 0x06)
