@@ -10,7 +10,7 @@ namespace KSoProgiBD
     [Guid("71D78415-E4B1-47C8-A3AD-26E9296BFAA7")]
     public interface IKSoProgi
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -12,7 +12,7 @@ namespace KSoProgiBD
     {
         private ServiceReference.IKSoProgiWCF com = null;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-        string g_valueA, g_valueB;
+        string g_servidor, g_puerto;
         object g_data_in, g_data_out;
         string g_Txterror;
 
@@ -23,7 +23,7 @@ namespace KSoProgiBD
         
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             int result = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
 
             if (result == 1)
@@ -32,13 +32,13 @@ namespace KSoProgiBD
             }
         }
         
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
             
             ServiceWrapper<ServiceReference.IKSoProgiWCF>
-                conn = new ServiceWrapper<ServiceReference.IKSoProgiWCF>(valueA, valueB);
+                conn = new ServiceWrapper<ServiceReference.IKSoProgiWCF>(pStServidor, pStPuerto);
             com = conn.Channel;
         }
 
