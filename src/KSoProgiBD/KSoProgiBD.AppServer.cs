@@ -110,8 +110,7 @@ namespace KSoProgiBD
             }
             try
             {
-                object P2 = com.AS_DataRequest(ProviderName, P);
-                return P2;
+                return com.AS_DataRequest(ProviderName, P);
             }
             catch (FaultException m)
             {
@@ -120,8 +119,7 @@ namespace KSoProgiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object P2 = com.AS_DataRequest(ProviderName, P);
-                return P2;
+                return com.AS_DataRequest(ProviderName, P);
             }
             catch (TimeoutException m)
             {
@@ -137,8 +135,7 @@ namespace KSoProgiBD
         {
             try
             {
-                object result = com.AS_GetProviderNames();
-                return result;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException m)
             {
@@ -147,8 +144,7 @@ namespace KSoProgiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object result = com.AS_GetProviderNames();
-                return result;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException m)
             {
@@ -165,8 +161,7 @@ namespace KSoProgiBD
         {
             try
             {
-                object result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException m)
             {
@@ -175,8 +170,7 @@ namespace KSoProgiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException m)
             {
@@ -192,8 +186,7 @@ namespace KSoProgiBD
         {
             try
             {
-                object result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException m)
             {
@@ -202,8 +195,7 @@ namespace KSoProgiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException m)
             {

@@ -37,9 +37,7 @@ namespace KSoProgiBD
             g_servidor = pStServidor;
             g_puerto = pStPuerto;
             
-            ServiceWrapper<ServiceReference.IKSoProgiWCF>
-                conn = new ServiceWrapper<ServiceReference.IKSoProgiWCF>(pStServidor, pStPuerto);
-            com = conn.Channel;
+            com = new ServiceWrapper<ServiceReference.IKSoProgiWCF>(pStServidor, pStPuerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -51,9 +49,8 @@ namespace KSoProgiBD
             try
             {
                 g_data_in = p_data_in;
-                object[] dataIn = (object[])p_data_in;
                 object[] dataOut;
-                int result = com.ProgramLogin(dataIn, out dataOut, out p_txtError);
+                int result = com.ProgramLogin((object[])p_data_in, out dataOut, out p_txtError);
                 p_data_out = dataOut;
                 return result;
             }
@@ -168,9 +165,8 @@ namespace KSoProgiBD
         {
             try
             {
-                object[] programa = (object[])pArrPrograma;
                 object[] dataOut;
-                com.BuscarPathProgramaArreglo(programa, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
                 pDataOUT = dataOut;
             }
             catch (FaultException m)
@@ -195,9 +191,7 @@ namespace KSoProgiBD
         {
             try
             {
-                object[] dataIn = (object[])pDataIN;
-                int result = com.GenerarRMT(dataIn);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException m)
             {
@@ -221,8 +215,7 @@ namespace KSoProgiBD
         {
             try
             {
-                object[] dataIn = (object[])pDataIN;
-                com.AsignaEmpresa(dataIn);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException m)
             {
@@ -280,9 +273,8 @@ namespace KSoProgiBD
         {
             try
             {
-                object[] dataIn = (object[])pDataIn;
                 object[] dataOut;
-                int result = com.Procesar(dataIn, out dataOut, out pStError);
+                int result = com.Procesar((object[])pDataIn, out dataOut, out pStError);
                 pDataOut = dataOut;
                 return result;
             }
